@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using System.Linq;
 using Velnefen.Net;
-using Velnefen.Search.HtmlParser;
+using HtmlAgilityPack;
 
 namespace Velnefen.Search.Zappos
 {
@@ -21,7 +21,7 @@ namespace Velnefen.Search.Zappos
             this.Xml = @"Zappos.xml";
         }
 
-        public Zappos(Search.ISearch search)
+        public Zappos(ISearch search)
             : this()
         {
             List<SiteCategory> cat = new List<SiteCategory>();
@@ -128,7 +128,7 @@ namespace Velnefen.Search.Zappos
 
         SiteCategory _GetBrandCategory(string uri)
         {
-            SiteCategory root = new Search.SiteCategory(_CategoryNodeDoc, "L0");
+            SiteCategory root = new SiteCategory(_CategoryNodeDoc, "L0");
             HtmlDocument doc = htmldoc.Get(uri, "UTF-8", "");
             try
             {
@@ -185,7 +185,7 @@ namespace Velnefen.Search.Zappos
                                 {
                                     if (item.Attributes.Contains("href") && item.InnerText.Length > 0)
                                     {
-                                        SiteCategory cat = new Search.SiteCategory(_CategoryNodeDoc, "L2");
+                                        SiteCategory cat = new SiteCategory(_CategoryNodeDoc, "L2");
                                         cat["name"] = item.InnerText;
                                         cat["url"] = _Site + item.Attributes["href"].Value.Trim();
                                         cat["type"] = c_list.IndexOf(item) == 0 ? "Main" : "Sub";
@@ -326,19 +326,19 @@ namespace Velnefen.Search.Zappos
             return resultNum;
         }
 
-        public override List<Record> Do(Search.Condition cond)
+        public override List<Record> Do(Condition cond)
         {
             List<Record> list = new List<Record>();
             _GetProductListFromCategory(cond.Category, ref list);
             return list;
         }
 
-        public override int Do(Search.Condition cond, ref List<string> pages)
+        public override int Do(Condition cond, ref List<string> pages)
         {
             return _GetPageList(cond.Category, ref pages);
         }
 
-        public override bool DoAsync(Search.Condition cond)
+        public override bool DoAsync(Condition cond)
         {
             temp.Clear();
             Task task = Task.Factory.StartNew(delegate()

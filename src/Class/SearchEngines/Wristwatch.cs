@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Velnefen.Diagnostics;
-using Velnefen.Search.HtmlParser;
+using HtmlAgilityPack;
 
 namespace Velnefen.Search.Wristwatch
 {

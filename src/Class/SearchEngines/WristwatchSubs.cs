@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Velnefen.Diagnostics;
-using Velnefen.Search.HtmlParser;
+using HtmlAgilityPack;
 using System.Text.RegularExpressions;
 
 namespace Velnefen.Search.Wristwatch

@@ -1,5 +1,5 @@
 using Velnefen.Net;
-using Velnefen.Search.HtmlParser;
+using HtmlAgilityPack;
 
 namespace Velnefen.Search.Ikea
 {

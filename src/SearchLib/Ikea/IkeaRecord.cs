@@ -5,7 +5,7 @@ using System.Net;
 using System.Xml;
 using Velnefen.Diagnostics;
 using Velnefen.Net;
-using Velnefen.Search.HtmlParser;
+using HtmlAgilityPack;
 
 namespace Velnefen.Search.Ikea
 {

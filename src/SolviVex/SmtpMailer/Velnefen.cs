@@ -7,6 +7,7 @@ using Velnefen.Net;
 using Velnefen.Diagnostics;
 using System.IO;
 using System.Xml;
+using HtmlParser = HtmlAgilityPack;
 
 namespace Velnefen.Search.Ikea {
     public class Ikea {
