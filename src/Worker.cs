@@ -74,7 +74,7 @@ namespace Velnefen.Search
                         }
                         else
                         {
-                            this._temperoryWorkspace.Add(this._itemList);
+                            this._temperoryWorkspace.Add(new HashSet<object>(this._itemList));
                         }
                         this._myThreadStat = State.running;
                         break;
@@ -98,6 +98,7 @@ namespace Velnefen.Search
             if (this._timer.Enabled == true) return ret;
 
             this._timer.Enabled = ret = true;
+            this._myThreadStat = State.ready;
             this._myThread.Start();
 
             // refresh result pool

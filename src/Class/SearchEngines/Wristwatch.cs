@@ -77,7 +77,7 @@ namespace Velnefen.Search.Wristwatch
                                 }
                             }
                         }
-                        base.ProgressChanged(100.0 * (_1stCategory.Count + countOfZeroBrand) / _brand.Count, null);
+                        base.ProgressChanged(100.0 * (_1stCategory.Count + countOfZeroBrand) / _brand.Count(n => !n.Attributes.Contains("selected")), null);
                     }
                 });
 
@@ -333,7 +333,7 @@ namespace Velnefen.Search.Wristwatch
                 Debug.WriteLine(e.ToString());
             }
 
-            base.ProgressChanged(100, null);
+            base.ProgressChanged(100.0, null);
 
             return productCount;
         }

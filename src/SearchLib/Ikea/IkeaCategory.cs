@@ -3,7 +3,7 @@ using HtmlAgilityPack;
 
 namespace Velnefen.Search.Ikea
 {
-    class IkeaCategory : Search {
+    public class IkeaCategory : Search {
         private static readonly string baseUrl = Ikea.Site("jp") + @"//catalog//products//";
 
         public static bool Contain(string keyword) {

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Velnefen.Search;
+using Velnefen.Search.Wristwatch;
+using Xunit;
+using Record = Velnefen.Search.Record;
+
+namespace Velnefen.Tests
+{
+    [Collection("Site")]
+    public class WorkerTests
+    {
+        [Fact]
+        public void TheWorkerFillsItsResultPoolWithTheCommandsRecords()
+        {
+            HashSet<string> got = new HashSet<string>();
+            using (Worker worker = new Worker(new Wristwatch()))
+            {
+                worker.ResultPool.OnNewRecordIsGotEvent += (s, e) =>
+                {
+                    lock (got) got.Add(((SearchEventArgs)e).Product.ID[Code.ASIN]);
+                };
+                Assert.True(worker.SetCommand("http://www.wristwatch.com/brand/tissot/sport"));
+                worker.AddScheduledItems(new object[] { "T-01", "T-02" });
+
+                Assert.True(worker.Start());
+                Assert.True(SpinWait.SpinUntil(() => { lock (got) return got.Count == 3; }, 20000));
+                worker.Stop();
+
+                Assert.Equal(new[] { "T-01", "T-02", "T-03" }, got.OrderBy(id => id));
+                Assert.True(worker.ResultPool.Contains("T-02"));
+            }
+        }
+    }
+
+    public class RecordsTests
+    {
+        class Item : Record
+        {
+            public Item(string asin, string name)
+            {
+                this._id[Code.ASIN] = asin;
+                this._name = name;
+            }
+        }
+
+        [Fact]
+        public void AddingRaisesTheEventAndIdsFindTheRecords()
+        {
+            Records records = new Records(false);
+            List<string> events = new List<string>();
+            records.OnNewRecordIsGotEvent += (s, e) => events.Add(((SearchEventArgs)e).Product.Name);
+
+            records.AddRange(new Record[] { new Item("A1", "first"), new Item("B2", "second") });
+            records.Add(new Item("C3", "third"));
+
+            Assert.Equal(new[] { "first", "second", "third" }, events);
+            Assert.True(records.Contains("B2"));
+            Assert.False(records.Contains("D4"));
+            Assert.Equal("third", records["C3"].Name);
+            Assert.Null(records["D4"]);
+        }
+    }
+}
