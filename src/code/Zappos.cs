@@ -243,7 +243,7 @@ namespace Velnefen.Search.Zappos
                 resultNum = GetResultNum(body);
                 if (resultNum == 0)
                 {
-                    ProgressChanged(100, null);
+                    ProgressChanged(100.0, null);
                     return resultNum;
                 }
                 int index = 0;
@@ -285,7 +285,7 @@ namespace Velnefen.Search.Zappos
                 resultNum = GetResultNum(body);
                 if (resultNum == 0)
                 {
-                    ProgressChanged(100, null);
+                    ProgressChanged(100.0, null);
                     return resultNum;
                 }
                 HtmlNodeCollection divList = body.SelectNodes(@".//div");
