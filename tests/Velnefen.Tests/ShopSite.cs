@@ -4,6 +4,8 @@ using System.IO;
 using System.Net;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Velnefen.Tests
 {
     /// <summary>
