@@ -1,5 +1,6 @@
 #region NameSpaces
 using System;
+using System.Linq;
 using Microsoft.Win32;
 #endregion
 
@@ -52,7 +53,13 @@ namespace Velnefen.IO
             get
             {
                 using (RegistryKey key = this._root.OpenSubKey(this._path))
-                    return key == null ? null : key.GetValue(name);
+                {
+                    if (key == null || !key.GetValueNames().Contains(name))
+                        return null;
+                    // Mono's registry fails to expand an empty ExpandString, so it is expanded here
+                    object value = key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames) ?? string.Empty;
+                    return kind == RegistryValueKind.ExpandString ? Environment.ExpandEnvironmentVariables((string)value) : value;
+                }
             }
             set
             {

@@ -62,13 +62,15 @@ namespace EvlaRen.Net.Mail
             sb.Append("Subject: ").Append(this.EncodeHeader(this.Subject)).Append("\r\n");
             foreach (KeyValuePair<string, string> pair in this._headers)
                 sb.Append(pair.Key).Append(": ").Append(pair.Value).Append("\r\n");
-            sb.Append("Content-Type: text/plain; charset=").Append(this.ContentEncoding.WebName).Append("\r\n");
+            // mail names the charsets by BodyName and HeaderName, and the text is encoded in those
+            Encoding content = Encoding.GetEncoding(this.ContentEncoding.BodyName);
+            sb.Append("Content-Type: text/plain; charset=").Append(content.BodyName).Append("\r\n");
 
             string body = this.BodyText.Replace("\r\n", "\n").Replace("\n", "\r\n");
             if (this.ContentTransferEncoding == TransferEncoding.Base64)
             {
                 sb.Append("Content-Transfer-Encoding: base64\r\n\r\n");
-                string b64 = Convert.ToBase64String(this.ContentEncoding.GetBytes(body));
+                string b64 = Convert.ToBase64String(content.GetBytes(body));
                 for (int i = 0; i < b64.Length; i += 76)
                     sb.Append(b64.Substring(i, Math.Min(76, b64.Length - i))).Append("\r\n");
             }
@@ -84,7 +86,8 @@ namespace EvlaRen.Net.Mail
         {
             if (this.HeaderTransferEncoding != TransferEncoding.Base64)
                 return text;
-            return string.Format("=?{0}?B?{1}?=", this.HeaderEncoding.WebName, Convert.ToBase64String(this.HeaderEncoding.GetBytes(text)));
+            Encoding header = Encoding.GetEncoding(this.HeaderEncoding.HeaderName);
+            return string.Format("=?{0}?B?{1}?=", header.HeaderName, Convert.ToBase64String(header.GetBytes(text)));
         }
         #endregion
     }
