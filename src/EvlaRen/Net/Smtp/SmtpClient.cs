@@ -37,7 +37,6 @@ namespace EvlaRen.Net.Smtp
     public class SmtpSendResult
     {
         public bool SendSuccessful { get; internal set; }
-        public string LastResponse { get; internal set; }
     }
 
     /// <summary>
@@ -78,7 +77,7 @@ namespace EvlaRen.Net.Smtp
         /// Switch to TLS by STARTTLS where the server offers it.
         /// </summary>
         public bool Tls { get; set; }
-        public SmtpConnectionState State { get; private set; }
+        private SmtpConnectionState State { get; set; }
         #endregion
 
         #region methods
@@ -121,10 +120,7 @@ namespace EvlaRen.Net.Smtp
             foreach (MailAddress to in msg.To)
                 accepted = accepted && this.Command("RCPT TO:<" + to.Address + ">") / 10 == 25;
             if (!accepted || this.Command("DATA") != 354)
-            {
-                result.LastResponse = this.LastResponse;
                 return result;
-            }
 
             string[] lines = msg.ToMime().Split(new[] { "\r\n" }, StringSplitOptions.None);
             for (int i = 0; i < lines.Length - 1; i++)
@@ -133,7 +129,6 @@ namespace EvlaRen.Net.Smtp
                 progress(100.0 * (i + 1) / lines.Length, "DATA", i);
             }
             result.SendSuccessful = this.Command(".") == 250;
-            result.LastResponse = this.LastResponse;
             progress(100, "END", lines.Length);
             return result;
         }
