@@ -153,9 +153,9 @@ namespace Velnefen.Search
                 foreach (var subcat in category.SubCategory)
                 {
                     Category2.Items.Add(subcat["name"]);
-                    maxSubCategoryNameLength = maxSubCategoryNameLength > subcat["name"].Length ? maxSubCategoryNameLength : subcat["name"].Length;
+                    maxSubCategoryNameLength = Math.Max(maxSubCategoryNameLength, TextRenderer.MeasureText(subcat["name"], Category2.Font).Width);
                 }
-                Category2.DropDownWidth = maxSubCategoryNameLength;
+                Category2.DropDownWidth = maxSubCategoryNameLength + ((Category2.Items.Count > Category2.MaxDropDownItems) ? SystemInformation.VerticalScrollBarWidth : 0);
             }
 
             if (data1 != null)
@@ -287,9 +287,9 @@ namespace Velnefen.Search
                 max += item.SubCategory.Count;
             }
             worker.ReportProgress(0);
+            int index = 0;
             foreach (var pair in data)
             {
-                int index = 0;
                 ParallelOptions po = new ParallelOptions();
                 po.MaxDegreeOfParallelism = Math.Max(1, Math.Min(pair.SubCategory.Count, 8));
                 Parallel.ForEach(pair.SubCategory, po, (category, loopState) =>

@@ -105,9 +105,9 @@ namespace Search{
 					foreach(SiteCategory pair in sc.SubCategory)
 					{
 						Category.Items.Add(pair["name"]);
-						len=(len>pair["name"].Length)?len:pair["name"].Length;
+						len=Math.Max(len,TextRenderer.MeasureText(pair["name"],Category.Font).Width);
 					}
-					Category.DropDownWidth=len;
+					Category.DropDownWidth=len+((Category.Items.Count>Category.MaxDropDownItems)?SystemInformation.VerticalScrollBarWidth:0);
 				}
 			}
 		}
@@ -169,6 +169,7 @@ namespace Search{
 			foreach(SiteCategory pair in ls)
 				max+=pair.SubCategory.Count;
 			worker.ReportProgress(0);
+			int index=0;
 			foreach(SiteCategory pair in ls){
 				CSV _csv = new CSV(_search.RecordColumn.Count, 0, pair["name"] + ".csv", true);
 				_csv.Add(_search.RecordColumn.ToArray(), null, false);
@@ -183,7 +184,6 @@ namespace Search{
 					}
 				});
 				_search.OnProgressChanged += eventHandler;
-				int index=0;
 				
 				Parallel.ForEach(pair.SubCategory,
 					new ParallelOptions() { MaxDegreeOfParallelism = Math.Min(pair.SubCategory.Count, 8) },

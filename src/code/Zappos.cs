@@ -51,7 +51,7 @@ namespace Velnefen.Search.Zappos
                     List<SiteCategory> cat = _GetCategory(item["url"]);
                     foreach (SiteCategory catItem in cat)
                     {
-                        item.AppendChild(catItem);
+                        item.AppendChild(new SiteCategory(item.OwnerDocument.ImportNode(catItem, true)));
                     }
                     return item;
                 }

@@ -172,6 +172,7 @@ namespace Velnefen.Tests
                 Assert.Equal(new object[] { "Bulova", "Citizen", "Tissot" }, brand.Items.Cast<object>());
                 brand.SelectedIndex = 2;
                 Assert.Equal(new object[] { "Sport", "Classic" }, category.Items.Cast<object>());
+                Assert.True(category.DropDownWidth >= TextRenderer.MeasureText("Classic", category.Font).Width);
                 category.SelectedIndex = 0;
                 Assert.Equal(new[] { "http://www.wristwatch.com/brand/tissot/sport" }, urls);
                 Assert.True(control.isFixed);
@@ -203,9 +204,11 @@ namespace Velnefen.Tests
                 control.FetchAll();
 
                 Assert.True(Host.Until(() => completed));
-                Assert.Equal(new[] { "Name,Price", "," }, File.ReadAllLines("Bulova.csv"));
+                Assert.Equal(new[] { "Name,Price", "Bulova Lunar Pilot,$595.00" }, File.ReadAllLines("Bulova.csv"));
                 Assert.Equal(2, File.ReadAllLines("Citizen.csv").Length);
+                Assert.Contains("Tissot Seastar 1000,\"$1,025.00\"", File.ReadAllLines("Tissot.csv"));
                 Assert.Equal(5, File.ReadAllLines("Tissot.csv").Length);
+                Assert.Equal(100, progress.Max());
 
                 completed = false;
                 progress.Clear();
@@ -227,6 +230,7 @@ namespace Velnefen.Tests
                 List<string> urls = new List<string>();
                 List<string> fetched = null;
                 bool completed = false;
+                List<int> progress = new List<int>();
                 control.OnSelectedChanged += (s, e) => urls.Add(e.Url);
                 control.OnFetchCompleted += (s, e) => fetched = Names(e);
                 control.OnFetchAllCompleted += (s, e) => completed = true;
@@ -240,12 +244,19 @@ namespace Velnefen.Tests
                 Assert.True(Host.Until(() => fetched.Count == 3));
                 Assert.Equal(new[] { "Tissot Gentleman", "Tissot PRX Powermatic", "Tissot Seastar 1000" }, fetched);
                 Assert.Equal(new object[] { "Sport", "Classic" }, category.Items.Cast<object>());
+                Assert.True(category.DropDownWidth >= TextRenderer.MeasureText("Classic", category.Font).Width);
                 Assert.True(control.isFixed);
                 Assert.Equal("Sport", control.SelectedCategory);
                 Assert.Equal("http://www.wristwatch.com/brand/tissot/sport", urls.Last());
 
                 control.FetchBranch();
                 Assert.True(Host.Until(() => completed));
+
+                completed = false;
+                control.OnProgressChanged += (s, p) => progress.Add(p);
+                control.FetchAll();
+                Assert.True(Host.Until(() => completed));
+                Assert.Equal(100, progress.Max());
             }
         }
     }

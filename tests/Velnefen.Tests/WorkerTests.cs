@@ -14,7 +14,7 @@ namespace Velnefen.Tests
         [Fact]
         public void TheWorkerFillsItsResultPoolWithTheCommandsRecords()
         {
-            HashSet<string> got = new HashSet<string>();
+            List<string> got = new List<string>();
             using (Worker worker = new Worker(new Wristwatch()))
             {
                 worker.ResultPool.OnNewRecordIsGotEvent += (s, e) =>
@@ -25,10 +25,11 @@ namespace Velnefen.Tests
                 worker.AddScheduledItems(new object[] { "T-01", "T-02" });
 
                 Assert.True(worker.Start());
-                Assert.True(SpinWait.SpinUntil(() => { lock (got) return got.Count == 3; }, 20000));
+                Assert.True(SpinWait.SpinUntil(() => { lock (got) return got.Count >= 9; }, 20000));
                 worker.Stop();
 
-                Assert.Equal(new[] { "T-01", "T-02", "T-03" }, got.OrderBy(id => id));
+                Assert.Equal(new[] { "T-01", "T-02", "T-03" }, got.Distinct().OrderBy(id => id));
+                Assert.True(SpinWait.SpinUntil(() => worker.ResultPool.Count == 3, 2000));
                 Assert.True(worker.ResultPool.Contains("T-02"));
             }
         }
@@ -60,6 +61,17 @@ namespace Velnefen.Tests
             Assert.False(records.Contains("D4"));
             Assert.Equal("third", records["C3"].Name);
             Assert.Null(records["D4"]);
+        }
+
+        [Fact]
+        public void AddReplacesTheRecordOfTheSameAsinAndKeepsEachRecordWithoutOne()
+        {
+            Records records = new Records(false);
+
+            records.AddRange(new Record[] { new Item("A1", "old"), new Item("", "first"), new Item("A1", "new"), new Item("", "second") });
+
+            Assert.Equal(new[] { "first", "new", "second" }, records.Keys.Select(r => r.Name).OrderBy(n => n));
+            Assert.Equal("new", records["A1"].Name);
         }
     }
 }

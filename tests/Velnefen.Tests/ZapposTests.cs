@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
 using Velnefen.Search;
 using Velnefen.Search.Zappos;
 using Xunit;
@@ -43,6 +44,24 @@ namespace Velnefen.Tests
             Assert.Equal(new[] { "Main", "Sub", "Sub", "Main", "Sub" }, categories.Select(c => c["type"]));
             Assert.Equal(Road, categories[1]["url"]);
             Assert.Null(zappos["Nobody"]);
+        }
+
+        [Fact]
+        public void AnImportedZapposGivesABrandsCategoriesAsTheOneThatLoadedThem()
+        {
+            Zappos loaded = new Zappos();
+            loaded.LoadCategory();
+            string file = Path.GetTempFileName();
+            loaded.CategoryExportXml(file);
+            Search.Search read;
+            using (FileStream fs = File.OpenRead(file))
+                read = (Search.Search)new XmlSerializer(typeof(Search.Search)).Deserialize(fs);
+
+            string[] expected = loaded["Brooks"].SubCategory.Select(c => c["name"] + "|" + c["url"] + "|" + c["parent"]).ToArray();
+
+            Assert.Equal(5, expected.Length);
+            foreach (Zappos imported in new[] { new Zappos(read), new Zappos(loaded) })
+                Assert.Equal(expected, imported["Brooks"].SubCategory.Select(c => c["name"] + "|" + c["url"] + "|" + c["parent"]));
         }
 
         [Fact]

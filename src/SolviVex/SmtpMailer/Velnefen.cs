@@ -400,6 +400,12 @@ namespace Velnefen.Search
 
         public virtual bool GetExtendedInfo(out IDictionary<string, string> reference)
         {
+            foreach (string column in _info.Keys.ToList())
+            {
+                System.Reflection.PropertyInfo property = this.GetType().GetProperty(column);
+                if (property != null && property.PropertyType == typeof(string))
+                    _info[column] = (string)property.GetValue(this, null);
+            }
             reference = _info;
             if (_info.Count > 0)
                 return true;
@@ -537,7 +543,7 @@ namespace Velnefen.Search
         }
         private bool Contains(Record record, Code code = Code.ASIN)
         {
-            return this.Keys.Contains(record, new RecordEqualityComparer() { CompareItem = code });
+            return record.ID[code].Length > 0 && this.Keys.Contains(record, new RecordEqualityComparer() { CompareItem = code });
         }
         public void Dispose()
         {
@@ -583,7 +589,7 @@ namespace Velnefen.Search
                 return -1;
             else
             {
-                return Keys.ToList().IndexOf(rec);
+                return Keys.ToList().FindIndex(r => r.ID[Code.ASIN].Equals(rec.ID[Code.ASIN]));
             }
         }
         public new void Add(Record rec)
@@ -591,7 +597,7 @@ namespace Velnefen.Search
             if (Contains(rec))
             {
                 int i=IndexOf(rec);    
-                this.Remove(rec);
+                this.Remove(Keys.ElementAt(i));
             }
             base.Add(rec,false);                 
             if (!_staticList.Contains(this))
