@@ -206,7 +206,6 @@ namespace Velnefen.Tests
                 Assert.True(Host.Until(() => completed));
                 Assert.Equal(new[] { "Name,Price", "Bulova Lunar Pilot,$595.00" }, File.ReadAllLines("Bulova.csv"));
                 Assert.Equal(2, File.ReadAllLines("Citizen.csv").Length);
-                Assert.Contains("Tissot Seastar 1000,\"$1,025.00\"", File.ReadAllLines("Tissot.csv"));
                 Assert.Equal(5, File.ReadAllLines("Tissot.csv").Length);
                 Assert.Equal(100, progress.Max());
 

@@ -589,7 +589,7 @@ namespace Velnefen.Search
                 return -1;
             else
             {
-                return Keys.ToList().FindIndex(r => r.ID[Code.ASIN].Equals(rec.ID[Code.ASIN]));
+                return Keys.ToList().FindIndex(r => new RecordEqualityComparer() { CompareItem = Code.ASIN }.Equals(r, rec));
             }
         }
         public new void Add(Record rec)
