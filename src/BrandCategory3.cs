@@ -56,9 +56,9 @@ namespace Velnefen.Search
             if (FetchCompletedEvent != null) { FetchCompletedEvent(this, new SearchEventArgs() { DataSet = data }); }
         }
 
-        protected void FetchAllCompleted(List<Record> data)
+        protected void FetchAllCompleted(List<Record> data, string error = "")
         {
-            if (FetchAllCompletedEvent != null) { FetchAllCompletedEvent(this, new SearchEventArgs() { DataSet = data }); }
+            if (FetchAllCompletedEvent != null) { FetchAllCompletedEvent(this, new SearchEventArgs() { DataSet = data, ErrMsg = error }); }
         }
 
         List<SiteCategory> data = new List<SiteCategory>();
@@ -194,7 +194,7 @@ namespace Velnefen.Search
             if (data1 != null && data1.Where(d1 => d1["name"].Equals(Brand.SelectedItem as string)).ToArray().Count() == 1)
             {
                 var subCategories = data1.Where(d1 => d1["name"].Equals(Brand.SelectedItem as string)).First().SubCategory;
-                result = subCategories.Where(item => item["name"].Equals(Category1.SelectedItem as string)).First()[3];
+                result = subCategories.Where(item => item["name"].Equals(Category1.SelectedItem as string)).Select(item => item[3]).FirstOrDefault() ?? string.Empty;
             }
             return result;
         }
@@ -264,7 +264,8 @@ namespace Velnefen.Search
 
         public void FetchAll()
         {
-            WorkerFetchAll.RunWorkerAsync(data);
+            if (!WorkerFetchAll.IsBusy)
+                WorkerFetchAll.RunWorkerAsync(data);
         }
         
 
@@ -272,7 +273,8 @@ namespace Velnefen.Search
         {
             List<SiteCategory> branchData = new List<SiteCategory>();
             branchData.Add(data[Brand.SelectedIndex]);
-            WorkerFetchAll.RunWorkerAsync(branchData);
+            if (!WorkerFetchAll.IsBusy)
+                WorkerFetchAll.RunWorkerAsync(branchData);
         }
 
         private event EventHandler FetchCompletedEvent;
@@ -338,7 +340,7 @@ namespace Velnefen.Search
 
         private void WorkerFetchAll_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            this.FetchAllCompleted(new List<Record>());
+            this.FetchAllCompleted(new List<Record>(), e.Error != null ? e.Error.Message : string.Empty);
         }
 
 

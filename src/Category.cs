@@ -133,6 +133,7 @@ namespace Velnefen.Search
                     width = newWidthInt;
                 }
             }
+            g.Dispose();
             combo.DropDownWidth = width;
         }
 

@@ -11,7 +11,7 @@ namespace Velnefen.Net
     public static partial class UserAgent
     {
         static System.Timers.Timer _timer;
-        static bool granted = false;
+        static volatile bool granted = false;
         #region properties
         public static bool FixedAgent = false;
         public static int Interval;
@@ -35,7 +35,12 @@ namespace Velnefen.Net
             ////////////////////////////////////////////////////////////////////////////////
             //ThreadSafe
             //ThreadAccess was granted by async timer
-            while (granted == false) System.Threading.Thread.Sleep(10);
+            lock (_timer)
+            {
+                // one caller takes each grant
+                while (granted == false) System.Threading.Thread.Sleep(10);
+                granted = false;
+            }
             ////////////////////////////////////////////////////////////////////////////////
             if (FixedAgent == true)
             {

@@ -33,6 +33,7 @@ namespace Velnefen.Search
         public void Dispose()
         {
             this._myThread.Abort();
+            this._timer.Dispose();
             this._itemList.Clear();
             this._cmdList.Clear();
             this._temperoryWorkspace.Clear();
@@ -83,6 +84,8 @@ namespace Velnefen.Search
                         {
                             this._resultPool.AddRange(this._engine.Do(new Condition { Category = this._cmdList[0] as String, Keys = (item as HashSet<object>).ToList().Cast<String>().ToList() }));
                         }
+                        // one pass a tick: wait for the timer's next go
+                        _myThreadGo = false;
                         break;
                 }
             } while (this._myThreadStat != State.aborted);
@@ -98,6 +101,13 @@ namespace Velnefen.Search
             if (this._timer.Enabled == true) return ret;
 
             this._timer.Enabled = ret = true;
+            if (this._myThread.ThreadState != System.Threading.ThreadState.Unstarted)
+            {
+                // restart: wait for the stopped thread, then start a new one on an empty workspace
+                this._myThread.Join();
+                this._myThread = new System.Threading.Thread(ThreadFunction);
+                this._temperoryWorkspace.Clear();
+            }
             this._myThreadStat = State.ready;
             this._myThread.Start();
 

@@ -204,6 +204,7 @@ namespace EvlaRen.WinForm.Mail
             this.linkLabel1.Name = "linkLabel1";
             this.linkLabel1.Size = new Size(0, 12);
             this.linkLabel1.TabIndex = 10;
+            this.linkLabel1.LinkClicked += new LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
             // 
             // label1
             // 

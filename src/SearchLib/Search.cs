@@ -170,7 +170,7 @@ namespace Velnefen.Search
 				//
 				// 因為有可能會動用UI Component，所以需要Underlying System.
 				//             
-				_progressChangedHandler(this, new SearchEventArgs { Progress = percentage, Product = rec });
+				_progressChangedHandler?.Invoke(this, new SearchEventArgs { Progress = percentage, Product = rec });
 				if (ShowProgressBarInTaskBar)
 				{
 					Microsoft.WindowsAPICodePack.Taskbar.TaskbarManager.Instance.SetProgressValue((int)percentage, 100);
@@ -185,7 +185,7 @@ namespace Velnefen.Search
 				//
 				// 因為有可能會動用UI Component，所以需要Underlying System.
 				//             
-				_progressChangedHandler(this, new SearchEventArgs { Count = total, Product = rec });
+				_progressChangedHandler?.Invoke(this, new SearchEventArgs { Count = total, Product = rec });
 				if (WaitTime > 0.0) {
 					System.Threading.Thread.Sleep((Int32)(WaitTime * 1000.0));	// 加上 Timeout delay
 				}
@@ -196,7 +196,7 @@ namespace Velnefen.Search
 				//
 				// 因為有可能會動用UI Component，所以需要Underlying System.
 				//             
-				_progressChangedHandler(this, ev);
+				_progressChangedHandler?.Invoke(this, ev);
 				if (WaitTime > 0.0) {
 					System.Threading.Thread.Sleep((Int32)(WaitTime * 1000.0));	// 加上 Timeout delay
 				}
@@ -447,7 +447,7 @@ namespace Velnefen.Search
 			List<SiteCategory> list1 = new List<SiteCategory>();
 			xml.ReadToNextSibling("SubCategories");
 			xml.MoveToElement();
-			count = int.Parse( xml.GetAttribute("Number"));
+			count = int.Parse( xml.GetAttribute("Number") ?? "0");	// no SubCategories when there are no main categories
 			if(MainCategories.Count() > 0 && count > 0) {
 				XmlElement nodes;
 				xml.ReadToFollowing("L0");
@@ -481,8 +481,8 @@ namespace Velnefen.Search
 						XmlSerializer serial = new XmlSerializer(c.GetType());
 						serial.Serialize(xml, c);
 					}
+				xml.WriteEndElement();
 			}
-			xml.WriteEndElement();
 		}
 		/// <summary>
 		/// 抓分類名稱後方的件數
@@ -535,8 +535,12 @@ namespace Velnefen.Search
 		public void CategoryExportXml(String name) {
 			System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(Search));
 			FileStream fs = new FileStream(name, FileMode.Create);
-			serializer.Serialize(fs, this);
-			fs.Close();
+			try {
+				serializer.Serialize(fs, this);
+			}
+			finally {
+				fs.Close();
+			}
 		}
 		public void SetHeader(List<string> headers)
 		{

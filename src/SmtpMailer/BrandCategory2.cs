@@ -70,10 +70,11 @@ namespace Search{
 			add{FetchAllCompletedEvent+=value;}
 			remove{FetchAllCompletedEvent-=value;}
 		}
-		protected void FetchAllCompleted(List<Record> data){
+		protected void FetchAllCompleted(List<Record> data,string error=""){
 			if(FetchAllCompletedEvent!=null){
 				SearchEventArgs e1=new SearchEventArgs();
 				e1.DataSet=data;
+				e1.ErrMsg=error;
 				this.FetchAllCompletedEvent(this,e1);
 			}
 		}
@@ -123,6 +124,9 @@ namespace Search{
 			_search.Status.PropertyChanged+=Status_PropertyChanged;
 			if(_search.DoAsync(new Condition(){Category=sc.SubCategory[this.Category.SelectedIndex]["url"]})){
 				_list.Clear();}
+			else{
+				_search.OnProgressChanged-=search_OnProgressChanged;
+				_search.Status.PropertyChanged-=Status_PropertyChanged;}
 		}
 		private void search_OnProgressChanged(object sender,EventArgs e)
 		{
@@ -154,12 +158,14 @@ namespace Search{
 		}
 
 		public void FetchAll(){
-			WorkerFetchAll.RunWorkerAsync(data);
+			if(!WorkerFetchAll.IsBusy)
+				WorkerFetchAll.RunWorkerAsync(data);
 		}
 		public void FetchBranch(){
 			List<SiteCategory> ls=new List<SiteCategory>();
 			ls.Add(data[Brand.SelectedIndex]);
-			WorkerFetchAll.RunWorkerAsync(ls);
+			if(!WorkerFetchAll.IsBusy)
+				WorkerFetchAll.RunWorkerAsync(ls);
 		}
 		private void WorkerFetchAll_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -186,7 +192,7 @@ namespace Search{
 				_search.OnProgressChanged += eventHandler;
 				
 				Parallel.ForEach(pair.SubCategory,
-					new ParallelOptions() { MaxDegreeOfParallelism = Math.Min(pair.SubCategory.Count, 8) },
+					new ParallelOptions() { MaxDegreeOfParallelism = Math.Max(1, Math.Min(pair.SubCategory.Count, 8)) },
 					(category, loopState) =>
 					{
 						/* for parallel */
@@ -242,7 +248,7 @@ namespace Search{
 		}
 		private void WorkerFetchAll_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			FetchAllCompleted(new List<Record>());
+			FetchAllCompleted(new List<Record>(),e.Error!=null?e.Error.Message:string.Empty);
 		}
 	}
 }}

@@ -33,6 +33,8 @@ namespace Velnefen.IO
             this._path = path;
             if (overwrite || !File.Exists(path))
                 File.WriteAllText(path, string.Empty);
+            else
+                this._rows = File.ReadAllLines(path).Length;
         }
 
         #region methods

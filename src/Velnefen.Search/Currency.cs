@@ -54,7 +54,7 @@ namespace Velnefen.Search
                 prefix = "€";
             }
 
-            return string.Format("{0} {1}", prefix, double.Parse(value).ToString("#,0.##"));
+            return string.Format("{0} {1}", prefix, double.Parse(value, CultureInfo.InvariantCulture).ToString("#,0.##"));
         }
         static IDictionary<Nation, string> _sIgnoreList = new Dictionary<Nation, string>()
             {

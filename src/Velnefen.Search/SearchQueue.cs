@@ -1,6 +1,7 @@
 #region NameSpaces
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 #endregion  
 namespace Velnefen.Search
@@ -24,19 +25,16 @@ namespace Velnefen.Search
             else
             {
             _mutex.WaitOne();
-            base.AddRange(item);
+            base.AddRange(item.Except(this).ToList());
             _mutex.ReleaseMutex();
             }
         }
         public void Add(object item)
         {
-            if (this.Contains(item)) return;
-            else
-            {
             _mutex.WaitOne();
-            base.Add(item);
+            if (!this.Contains(item))
+                base.Add(item);
             _mutex.ReleaseMutex();
-            }
         }
         public void Remove(object item)
         {

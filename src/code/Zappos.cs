@@ -85,8 +85,11 @@ namespace Velnefen.Search.Zappos
                         {
                             string catHref = node.Attributes["href"].Value.Trim().StartsWith("http://") ? node.Attributes["href"].Value.Trim() : _Site + node.Attributes["href"].Value.Trim();
                             SiteCategory root = _GetBrandCategory(catHref);
-                            root["name"] = cat;
-                            root["url"] = catHref;
+                            lock (_CategoryNodeDoc)
+                            {
+                                root["name"] = cat;
+                                root["url"] = catHref;
+                            }
                             lock (_1stCategory)
                             {
                                 _1stCategory.Add(root);
@@ -98,6 +101,7 @@ namespace Velnefen.Search.Zappos
             }
             catch
             {
+                return false;
             }
             _1stCategory.Sort(CompareByCategoryName);
             _Category.Add(_1stCategory.ToArray());
@@ -128,7 +132,10 @@ namespace Velnefen.Search.Zappos
 
         SiteCategory _GetBrandCategory(string uri)
         {
-            SiteCategory root = new SiteCategory(_CategoryNodeDoc, "L0");
+            SiteCategory root;
+            // LoadCategory calls this in parallel: nodes of the shared document are made under its lock
+            lock (_CategoryNodeDoc)
+                root = new SiteCategory(_CategoryNodeDoc, "L0");
             HtmlDocument doc = htmldoc.Get(uri, "UTF-8", "");
             try
             {
@@ -136,6 +143,7 @@ namespace Velnefen.Search.Zappos
                     throw new Exception();
                 HtmlNode body = doc.DocumentNode.SelectSingleNode(@"//html[1]//body[1]");
                 HtmlNodeCollection letterList = _GetBrandLetter(body);
+                lock (_CategoryNodeDoc)
                 foreach (HtmlNode item in letterList)
                 {
                     HtmlNode brand = item.SelectSingleNode(@".//a");
@@ -264,8 +272,8 @@ namespace Velnefen.Search.Zappos
                         break;
                     }
                 }
-                if (index == 0)
-                    ProgressChanged((100.0 * ++index) / resultNum, null);
+                if (index != 0)
+                    ProgressChanged((100.0 * index) / resultNum, null);
             }
             catch
             {
@@ -340,10 +348,13 @@ namespace Velnefen.Search.Zappos
 
         public override bool DoAsync(Condition cond)
         {
+            if (this.Status.Value == SearchStats.Busy) return false;
+            this.Status.Value = SearchStats.Busy;
             temp.Clear();
             Task task = Task.Factory.StartNew(delegate()
             {
                 _GetProductListFromCategory(cond.Category, ref temp);
+                this.Status.Value = SearchStats.Idle;
             });
             return true;
         }
@@ -365,7 +376,7 @@ namespace Velnefen.Search.Zappos
                 foreach (HtmlNode item in spanList)
                 {
                     if (!item.Attributes.Contains("class"))
-                        break;
+                        continue;
                     if (item.Attributes["class"].Value.Equals("brandName"))
                     {
                         this._brand = item.InnerText.Trim();

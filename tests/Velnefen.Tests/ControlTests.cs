@@ -177,6 +177,8 @@ namespace Velnefen.Tests
                 Assert.Equal(new[] { "http://www.wristwatch.com/brand/tissot/sport" }, urls);
                 Assert.True(control.isFixed);
 
+                // the second call finds the engine busy and leaves the first one's handlers alone
+                control.FetchSelectedBrandCategory();
                 control.FetchSelectedBrandCategory();
 
                 Assert.True(Host.Until(() => fetched != null));
@@ -191,31 +193,52 @@ namespace Velnefen.Tests
             Wristwatch engine = new Wristwatch(true);
             engine.SetHeader(new List<string> { "Name", "Price" });
             BrandCategory2 control = new BrandCategory2 { MySearch = engine };
-            using (new Host(control))
+            using (Host host = new Host(control))
             {
-                bool completed = false;
+                SearchEventArgs completed = null;
                 List<int> progress = new List<int>();
                 control.OnProgressChanged += (s, p) => progress.Add(p);
-                control.OnFetchAllCompleted += (s, e) => completed = true;
-                control.Data = engine.MainCategories;
-                foreach (string brand in new[] { "Bulova", "Citizen", "Tissot" })
+                control.OnFetchAllCompleted += (s, e) => completed = (SearchEventArgs)e;
+                // a brand without categories first
+                SiteCategories data = XmlCategories.Brands("Fossil");
+                data.AddRange(engine.MainCategories);
+                control.Data = data;
+                foreach (string brand in new[] { "Fossil", "Bulova", "Citizen", "Tissot" })
                     File.Delete(brand + ".csv");
 
                 control.FetchAll();
 
-                Assert.True(Host.Until(() => completed));
+                Assert.True(Host.Until(() => completed != null));
+                Assert.False(completed.Error);
+                Assert.Equal(new[] { "Name,Price" }, File.ReadAllLines("Fossil.csv"));
                 Assert.Equal(new[] { "Name,Price", "Bulova Lunar Pilot,$595.00" }, File.ReadAllLines("Bulova.csv"));
                 Assert.Equal(2, File.ReadAllLines("Citizen.csv").Length);
                 Assert.Equal(5, File.ReadAllLines("Tissot.csv").Length);
                 Assert.Equal(100, progress.Max());
 
-                completed = false;
+                completed = null;
                 progress.Clear();
                 File.Delete("Bulova.csv");
+                host.Combo("Brand").SelectedIndex = 1;
                 control.FetchBranch();
-                Assert.True(Host.Until(() => completed));
+                Assert.True(Host.Until(() => completed != null));
                 Assert.True(File.Exists("Bulova.csv"));
                 Assert.Equal(new[] { 0, 100 }, progress);
+
+                // a fetch that fails says so
+                completed = null;
+                File.Delete("Bulova.csv");
+                Directory.CreateDirectory("Bulova.csv");
+                try
+                {
+                    control.FetchBranch();
+                    Assert.True(Host.Until(() => completed != null));
+                    Assert.True(completed.Error);
+                }
+                finally
+                {
+                    Directory.Delete("Bulova.csv");
+                }
             }
         }
 
@@ -254,8 +277,25 @@ namespace Velnefen.Tests
                 completed = false;
                 control.OnProgressChanged += (s, p) => progress.Add(p);
                 control.FetchAll();
+                control.FetchAll();
                 Assert.True(Host.Until(() => completed));
                 Assert.Equal(100, progress.Max());
+
+                // the brand's own categories, whose 4th attribute narrows the chosen category, then set again
+                SiteCategories own = XmlCategories.Brands("Tissot");
+                SiteCategory automatic = XmlCategories.Brands("Automatic")[0];
+                automatic["url"] = "http://www.wristwatch.com/brand/tissot/automatic";
+                own[0].AppendChild(automatic);
+                automatic["path"] = "?movement=automatic";
+                control.Categories = own.ToArray();
+                Assert.Equal("Automatic", host.Combo("Category1").SelectedItem);
+                Assert.Equal("http://www.wristwatch.com/brand/tissot/sport?movement=automatic", urls.Last());
+
+                // a brand entry without categories of its own leaves the chosen category as it is
+                Assert.True(Host.Until(() => engine.Status.Value == SearchStats.Idle));
+                control.Categories = XmlCategories.Brands("Tissot").ToArray();
+                category.SelectedIndex = 1;
+                Assert.Equal("http://www.wristwatch.com/brand/tissot/classic", urls.Last());
             }
         }
     }

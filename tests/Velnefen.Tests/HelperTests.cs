@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using Velnefen.Search;
@@ -96,6 +98,17 @@ namespace Velnefen.Tests
         }
 
         [Fact]
+        public void SubCategoriesAreTheChildElementsOnly()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<L0 name='Casio'><!-- kept by hand --><L1 name='Digital' />text</L0>");
+
+            SiteCategory casio = new SiteCategory(doc.DocumentElement);
+
+            Assert.Equal(new[] { "Digital" }, casio.SubCategory.Select(c => c["name"]));
+        }
+
+        [Fact]
         public void TheCategorysCountsDepthAndSeeMore()
         {
             SiteCategory casio = Tree()[0];
@@ -133,6 +146,12 @@ namespace Velnefen.Tests
             Search.Search imported = new Search.Search();
             imported.CategoryImport(read);
             Assert.Equal("Bulova", imported.MainCategories[0]["name"]);
+
+            // a search without categories exports and reads back too
+            new Search.Search().CategoryExportXml(file);
+            using (FileStream fs = File.OpenRead(file))
+                read = (Search.Search)new XmlSerializer(typeof(Search.Search)).Deserialize(fs);
+            Assert.Empty(read.MainCategories);
         }
     }
 
@@ -171,6 +190,23 @@ namespace Velnefen.Tests
             offers.Sort(Provider.CompareByPrice);
 
             Assert.Equal(new[] { "$99.99", "$250", "$1,050.00" }, offers.Select(o => o.Price));
+            Assert.Equal(0, Provider.CompareByPrice(offers[1], new Offer("$250.00")));
+        }
+
+        [Fact]
+        public void PricesWithADotReadTheSameUnderACommaCulture()
+        {
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("＄ 1.234,5", Currency.FormatPrice("1234.50", "www.amazon.com"));
+                Assert.Equal(-1, Provider.CompareByPrice(new Offer("$99.99"), new Offer("$250")));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+            }
         }
     }
 

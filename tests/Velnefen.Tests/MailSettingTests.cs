@@ -1,6 +1,12 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using EvlaRen.Net.Mail;
+using EvlaRen.Net.Smtp;
 using EvlaRen.WinForm.Forms;
 using EvlaRen.WinForm.Mail;
 using Microsoft.Win32;
@@ -154,6 +160,54 @@ namespace Velnefen.Tests
                 Assert.Contains("charset=iso-2022-jp", mail);
                 Assert.Equal("在庫のお知らせ", MailServer.Header(mail, "Subject"));
                 Assert.Equal("KALLAX は港北に 7 個あります。", MailServer.Body(mail).TrimEnd());
+            }
+        }
+
+        [Fact]
+        public void ASevenBitMailKeepsItsTextInItsCharset()
+        {
+            using (SmtpClient client = new SmtpClient("127.0.0.1", this._smtp.Port, string.Empty, string.Empty))
+            {
+                Assert.Equal(SmtpConnectionState.Connected, client.Open());
+                SmtpMessage msg = new SmtpMessage { From = "me@example.com", Subject = "在庫のお知らせ", BodyText = "KALLAX は港北に 7 個あります。" };
+                msg.To.Add(new MailAddress("you@example.org"));
+                Assert.True(client.SendMail(msg, (progress, status, index) => { }).SendSuccessful);
+            }
+
+            string mail = this._smtp.Received.Single();
+            Assert.Equal("在庫のお知らせ", MailServer.Header(mail, "Subject"));
+            Assert.Contains("\nKALLAX は港北に 7 個あります。", mail);
+        }
+
+        [Fact]
+        public void TheLearnMoreLinkOpensInTheBrowser()
+        {
+            // a browser of the name the control starts, that writes down what it is given
+            string dir = Path.Combine(Path.GetTempPath(), "velnefen-browser-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string opened = Path.Combine(dir, "opened");
+            File.WriteAllText(Path.Combine(dir, "IExplore.exe"), "#!/bin/sh\necho \"$@\" > \"" + opened + "\"\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(dir, "IExplore.exe") + "\"").WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + path);
+            MailSettingForm.LearnMoreLink = "http://www.example.com/learn-more";
+            try
+            {
+                using (Host host = this.Open())
+                {
+                    LinkLabel link = Find<LinkLabel>(host, "linkLabel1");
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0, 10000));
+                    Assert.Equal("http://www.example.com/learn-more", File.ReadAllText(opened).Trim());
+                }
+            }
+            finally
+            {
+                MailSettingForm.LearnMoreLink = string.Empty;
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(dir, true);
             }
         }
 

@@ -15,7 +15,10 @@ namespace Velnefen.Tests
         public void TheWorkerFillsItsResultPoolWithTheCommandsRecords()
         {
             List<string> got = new List<string>();
-            using (Worker worker = new Worker(new Wristwatch()))
+            int passes = 0;
+            Wristwatch engine = new Wristwatch();
+            engine.OnProgressChanged += (s, e) => { if (((SearchEventArgs)e).Progress == 100.0) Interlocked.Increment(ref passes); };
+            using (Worker worker = new Worker(engine))
             {
                 worker.ResultPool.OnNewRecordIsGotEvent += (s, e) =>
                 {
@@ -28,9 +31,16 @@ namespace Velnefen.Tests
                 Assert.True(SpinWait.SpinUntil(() => { lock (got) return got.Count >= 9; }, 20000));
                 worker.Stop();
 
+                // one pass a tick of the timer, not one pass after another
+                Assert.InRange(passes, 3, 5);
                 Assert.Equal(new[] { "T-01", "T-02", "T-03" }, got.Distinct().OrderBy(id => id));
                 Assert.True(SpinWait.SpinUntil(() => worker.ResultPool.Count == 3, 2000));
                 Assert.True(worker.ResultPool.Contains("T-02"));
+
+                // a stopped worker starts again, on an empty pool
+                Assert.True(worker.Start());
+                Assert.True(SpinWait.SpinUntil(() => worker.ResultPool.Count == 3, 10000));
+                worker.Stop();
             }
         }
     }
@@ -44,6 +54,17 @@ namespace Velnefen.Tests
                 this._id[Code.ASIN] = asin;
                 this._name = name;
             }
+
+            public string Millimetres(string hundredthsOfAnInch)
+            {
+                return this.Inch2Mm(hundredthsOfAnInch);
+            }
+        }
+
+        [Fact]
+        public void HundredthsOfAnInchConvertToMillimetres()
+        {
+            Assert.Equal(25.4.ToString("f2"), new Item("A1", "ruler").Millimetres("100"));
         }
 
         [Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Velnefen.Search;
 using Velnefen.Search.Wristwatch;
@@ -111,6 +113,23 @@ namespace Velnefen.Tests
 
             Assert.Empty(ww.Do(new Condition { Category = missing }));
             Assert.Equal(0, ww.GetResultNum(missing));
+
+            // the site out of reach: the categories are not loaded
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            IWebProxy site = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            try
+            {
+                Assert.False(ww.LoadCategory());
+                Assert.Empty(ww.MainCategories);
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = site;
+            }
         }
     }
 }

@@ -63,9 +63,12 @@ namespace Velnefen.Search.Wristwatch
                                         : Site + node.Attributes["value"].Value.Trim();
 
                             SiteCategory sc = _GetBrandCategory(href);
-                            /* name */
-                            sc["name"] = text;
-                            sc["url"] = href;
+                            lock (this._CategoryNodeDoc)
+                            {
+                                /* name */
+                                sc["name"] = text;
+                                sc["url"] = href;
+                            }
 
                             lock (_1stCategory)
                             {
@@ -87,7 +90,7 @@ namespace Velnefen.Search.Wristwatch
                 if (Search._setting["wristwatch", "Xml"].Equals("True"))
                     CategoryExportXml(this.Xml);
             }
-            catch { }
+            catch { return false; }
 
             return true;
         }
@@ -139,7 +142,10 @@ namespace Velnefen.Search.Wristwatch
 
         private SiteCategory _GetBrandCategory(String url)
         {
-            SiteCategory sc = new SiteCategory(this._CategoryNodeDoc, "L0");
+            SiteCategory sc;
+            // LoadCategory calls this in parallel: nodes of the shared document are made under its lock
+            lock (this._CategoryNodeDoc)
+                sc = new SiteCategory(this._CategoryNodeDoc, "L0");
 
             HtmlDocument doc = htmldoc.Get(url, "UTF-8", "");
             try
@@ -169,6 +175,7 @@ namespace Velnefen.Search.Wristwatch
                             {
                                 HtmlNodeCollection nodes = node.SelectNodes(".//a");
 
+                                lock (this._CategoryNodeDoc)
                                 foreach (HtmlNode node_a in nodes)
                                 {
                                     if (node_a.ParentNode.Name.Equals("li") && node_a.ParentNode.Attributes.Contains("style") && node_a.ParentNode.Attributes["style"].Value.Equals("display: none;"))
@@ -200,6 +207,7 @@ namespace Velnefen.Search.Wristwatch
                     }
 
                     string text = div2.InnerText.Trim(new char[] { ' ', '\n' });
+                    lock (this._CategoryNodeDoc)
                     if (!text.StartsWith("We're sorry, but there are no items available in the"))
                     {
                         Debug.WriteLine("[no category]" + url);
@@ -378,10 +386,10 @@ namespace Velnefen.Search.Wristwatch
         public override bool DoAsync(Condition cond)
         {
             if (this.Status.Value == SearchStats.Busy) return false;
+            this.Status.Value = SearchStats.Busy;
             temp.Clear();
             Task.Factory.StartNew(() =>
                 {
-                    this.Status.Value = SearchStats.Busy;
                     String category = cond.Category;
                     _GetProductListUrl(category, ref temp);
                     this.Status.Value = SearchStats.Idle;

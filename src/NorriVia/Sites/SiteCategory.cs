@@ -206,7 +206,8 @@ namespace Velnefen.Search
                 List<SiteCategory> cat = new List<SiteCategory>();
                 for (XmlNode pNode = this.FirstChild; pNode != null; pNode = pNode.NextSibling)
                 {
-                    cat.Add(new SiteCategory(pNode));
+                    if (pNode.NodeType == XmlNodeType.Element)
+                        cat.Add(new SiteCategory(pNode));
                 }
 
                 return cat;

@@ -48,7 +48,7 @@ namespace Velnefen.Search.Ikea
 			{
 				url1 += partnumber + "/?";
 				HttpWebRequest req1 = (HttpWebRequest)WebRequest.Create(url1);
-				HttpWebResponse res1 = (HttpWebResponse)req1.GetResponse();
+				using (HttpWebResponse res1 = (HttpWebResponse)req1.GetResponse())
 				if (res1.StatusCode == System.Net.HttpStatusCode.OK || res1.StatusCode == System.Net.HttpStatusCode.MovedPermanently
 					|| res1.StatusCode == System.Net.HttpStatusCode.Found)
 				{
@@ -250,6 +250,7 @@ namespace Velnefen.Search.Ikea
             }
             
             // Check if the request to the URI was successful.
+            using (res1)
             if (res1.StatusCode == System.Net.HttpStatusCode.OK || res1.StatusCode == System.Net.HttpStatusCode.MovedPermanently
                 || res1.StatusCode == System.Net.HttpStatusCode.Found)
             {
@@ -257,7 +258,10 @@ namespace Velnefen.Search.Ikea
                 {
 					using (var imageStream = res1.GetResponseStream())
 					{
-						_image = new System.Drawing.Bitmap(imageStream);
+						// the bitmap keeps reading its stream: give it one of its own
+						MemoryStream memory = new MemoryStream();
+						imageStream.CopyTo(memory);
+						_image = new System.Drawing.Bitmap(memory);
 					}
                     return true;
                 }
@@ -281,7 +285,7 @@ namespace Velnefen.Search.Ikea
 
 		public bool isValid{ get{
 			try{
-				return Name.Length > 0 && Information.Length > 0 && Price.Length > 0;
+				return (_ProductName + _ItemNumber).Length > 0 && Information.Length > 0 && Price.Length > 0;
 			}catch{
 				return false;
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Velnefen.Net;
 
 namespace Velnefen.Search
@@ -32,10 +33,12 @@ namespace Velnefen.Search
 
         public static int CompareByPrice(Provider x, Provider y)
         {
-            if (Double.Parse(HtmlDoc.ScrapeValue(x.Price)) < Double.Parse(HtmlDoc.ScrapeValue(y.Price)))
+            if (Double.Parse(HtmlDoc.ScrapeValue(x.Price), CultureInfo.InvariantCulture) < Double.Parse(HtmlDoc.ScrapeValue(y.Price), CultureInfo.InvariantCulture))
                 return -1;
-            else
+            else if (Double.Parse(HtmlDoc.ScrapeValue(x.Price), CultureInfo.InvariantCulture) > Double.Parse(HtmlDoc.ScrapeValue(y.Price), CultureInfo.InvariantCulture))
                 return 1;
+            else
+                return 0;
         }
     }
 

@@ -378,7 +378,7 @@ namespace Velnefen.Search
             double dp;
             if (double.TryParse(inch, out dp))
             {
-                dp = dp * 254;
+                dp = dp * 25.4;
                 dp = dp / 100.0;
             }
             return string.Format("{0:f2}", dp);
@@ -572,15 +572,17 @@ namespace Velnefen.Search
         }
         public bool Contains(string id)
         {
-            return Keys.ToList().Exists(r => 
-                id.Length>0 && r.ID.Any(pair => pair.Value.Equals(id)));
+            lock (_staticList)
+                return Keys.ToList().Exists(r => 
+                    id.Length>0 && r.ID.Any(pair => pair.Value.Equals(id)));
         }
         public Record this[string id]
         {
             get
             {
                 if (!Contains(id)) return null;
-                return Keys.ToList().Find(r => id.Length > 0 && r.ID.Any(pair => pair.Value.Equals(id)));
+                lock (_staticList)
+                    return Keys.ToList().Find(r => id.Length > 0 && r.ID.Any(pair => pair.Value.Equals(id)));
             }
         }
         public new int IndexOf(Record rec)
@@ -594,12 +596,16 @@ namespace Velnefen.Search
         }
         public new void Add(Record rec)
         {
-            if (Contains(rec))
+            // the timer task runs under the same lock
+            lock (_staticList)
             {
-                int i=IndexOf(rec);    
-                this.Remove(Keys.ElementAt(i));
+                if (Contains(rec))
+                {
+                    int i=IndexOf(rec);    
+                    this.Remove(Keys.ElementAt(i));
+                }
+                base.Add(rec,false);                 
             }
-            base.Add(rec,false);                 
             if (!_staticList.Contains(this))
             NewRecordIsGot(rec);           
         }        

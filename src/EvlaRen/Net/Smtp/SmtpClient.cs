@@ -122,10 +122,12 @@ namespace EvlaRen.Net.Smtp
             if (!accepted || this.Command("DATA") != 354)
                 return result;
 
+            // the text is sent in the charset that the message names, 7-bit parts included
+            Encoding charset = Encoding.GetEncoding(msg.ContentEncoding.BodyName);
             string[] lines = msg.ToMime().Split(new[] { "\r\n" }, StringSplitOptions.None);
             for (int i = 0; i < lines.Length - 1; i++)
             {
-                this.Write((lines[i].StartsWith(".") ? "." : string.Empty) + lines[i] + "\r\n");
+                this.Write((lines[i].StartsWith(".") ? "." : string.Empty) + lines[i] + "\r\n", charset);
                 progress(100.0 * (i + 1) / lines.Length, "DATA", i);
             }
             result.SendSuccessful = this.Command(".") == 250;
@@ -188,9 +190,9 @@ namespace EvlaRen.Net.Smtp
             return this.Reply();
         }
 
-        private void Write(string text)
+        private void Write(string text, Encoding encoding = null)
         {
-            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            byte[] bytes = (encoding ?? Encoding.ASCII).GetBytes(text);
             this._stream.Write(bytes, 0, bytes.Length);
         }
 
