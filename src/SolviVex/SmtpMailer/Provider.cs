@@ -33,9 +33,11 @@ namespace Velnefen.Search
 
         public static int CompareByPrice(Provider x, Provider y)
         {
-            if (Double.Parse(HtmlDoc.ScrapeValue(x.Price), CultureInfo.InvariantCulture) < Double.Parse(HtmlDoc.ScrapeValue(y.Price), CultureInfo.InvariantCulture))
+            double xPrice = Double.Parse(HtmlDoc.ScrapeValue(x.Price), CultureInfo.InvariantCulture);
+            double yPrice = Double.Parse(HtmlDoc.ScrapeValue(y.Price), CultureInfo.InvariantCulture);
+            if (xPrice < yPrice)
                 return -1;
-            else if (Double.Parse(HtmlDoc.ScrapeValue(x.Price), CultureInfo.InvariantCulture) > Double.Parse(HtmlDoc.ScrapeValue(y.Price), CultureInfo.InvariantCulture))
+            else if (xPrice > yPrice)
                 return 1;
             else
                 return 0;
