@@ -262,6 +262,7 @@ namespace Velnefen.Search.Ikea
 						MemoryStream memory = new MemoryStream();
 						imageStream.CopyTo(memory);
 						_image = new System.Drawing.Bitmap(memory);
+						File.WriteAllBytes(fileName, memory.ToArray());
 					}
                     return true;
                 }

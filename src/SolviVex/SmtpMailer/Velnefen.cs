@@ -75,10 +75,12 @@ namespace Velnefen.Search.Ikea {
                                 foreach (var td in tr.SelectNodes("td"))
                                 {
                                     var product = td.SelectSingleNode(".//div[1]");
-                                    if (product!=null && product.Attributes["class"].Value.Trim()=="productContainer")
+                                    if (product!=null && product.GetAttributeValue("class", "").Trim()=="productContainer")
                                     {
                                         count++;
                                         var productText = product.SelectSingleNode(".//div[1]//div[1]//a");
+                                        if (productText == null)
+                                            continue;
                                         IkeaRecord record = new IkeaRecord(site+productText.Attributes["href"].Value.Trim());
                                         if (record.isValid)
                                         {
@@ -178,7 +180,7 @@ namespace Velnefen.Search.Ikea {
             catch{}
             if (date != string.Empty)
             {
-                _forcast.Add(date, count);
+                _forcast[date] = count;
             }
         }
 
