@@ -7,7 +7,7 @@ using Velnefen.Net;
 using Velnefen.Diagnostics;
 using System.IO;
 using System.Xml;
-using HtmlParser = HtmlAgilityPack;
+using HtmlAgilityPack;
 
 namespace Velnefen.Search
 {
@@ -221,7 +221,7 @@ namespace Velnefen.Search
         public virtual void StockShopInfo(string uri, string referer = "")
         { }
 
-        public virtual bool GetBrief(HtmlParser.HtmlNode node)
+        public virtual bool GetBrief(HtmlNode node)
         {
             if (_name.Length == 0 || _link.Length == 0)
             {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using Velnefen.Net;
 using System.Xml;
-using HtmlParser = HtmlAgilityPack;
+using HtmlAgilityPack;
 
 namespace Velnefen.Search.Ikea {
     public class Ikea {
@@ -50,16 +50,16 @@ namespace Velnefen.Search.Ikea {
         public static List<IkeaRecord> Search(string keywords) {
             string keyword = keywords.Replace(" ", "+");
             HtmlDoc hdoc = new HtmlDoc(-1);
-            HtmlParser.HtmlDocument doc = hdoc.Get(urlQuery+keyword, "UTF-8");
+            HtmlDocument doc = hdoc.Get(urlQuery+keyword, "UTF-8");
             List<IkeaRecord> records = new List<IkeaRecord>();
             try
             {
                 if (doc != null && doc.DocumentNode !=null)
                 {
-                    HtmlParser.HtmlNode body = doc.DocumentNode.SelectSingleNode("//html[1]//body[1]");
+                    HtmlNode body = doc.DocumentNode.SelectSingleNode("//html[1]//body[1]");
                     if (body!=null && body.Id !="productDisplay")
                     {
-                        HtmlParser.HtmlNode div = HtmlDoc.GetInner(body, "div", "id", "allContent");
+                        HtmlNode div = HtmlDoc.GetInner(body, "div", "id", "allContent");
                         div = HtmlDoc.GetInner(div, "div", "id", "mainPadding");
                         div = HtmlDoc.GetInner(div, "div", "id", "main");
                         div = HtmlDoc.GetInner(div, "div", "class", "rightContent");
