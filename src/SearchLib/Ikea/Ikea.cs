@@ -24,27 +24,27 @@ namespace Velnefen.Search.Ikea {
         {
             add
             {
-                _IkeaEvent _ev = _IkeaEventHander;
-                _IkeaEvent __ev;
-                _IkeaEvent __ev_result;
+                _IkeaEvent current = _IkeaEventHander;
+                _IkeaEvent previous;
+                _IkeaEvent updated;
                 do
                 {
-                    __ev = _ev;
-                    __ev_result = (_IkeaEvent)Delegate.Combine(__ev, value);
-                    _ev = Interlocked.CompareExchange(ref _IkeaEventHander, __ev_result, __ev);
-                } while (_ev != __ev);
+                    previous = current;
+                    updated = (_IkeaEvent)Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange(ref _IkeaEventHander, updated, previous);
+                } while (current != previous);
             }
             remove
             {
-                _IkeaEvent _ev = _IkeaEventHander;
-                _IkeaEvent __ev;
-                _IkeaEvent __ev_result;
+                _IkeaEvent current = _IkeaEventHander;
+                _IkeaEvent previous;
+                _IkeaEvent updated;
                 do
                 {
-                    __ev = _ev;
-                    __ev_result = (_IkeaEvent)Delegate.Remove(__ev, value);
-                    _ev = Interlocked.CompareExchange(ref _IkeaEventHander, __ev_result, __ev);
-                } while (_ev != __ev);
+                    previous = current;
+                    updated = (_IkeaEvent)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange(ref _IkeaEventHander, updated, previous);
+                } while (current != previous);
             }
         }
         public static List<IkeaRecord> Search(string keywords) {

@@ -124,7 +124,7 @@ namespace Velnefen.Search.Ikea
             {	}
         }
 		#endregion
-		#region Get Ikway Page Items
+		#region Get Ikea Page Items
 
         /// <summary>
         /// Meta in head which name is description!
