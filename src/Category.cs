@@ -123,7 +123,7 @@ namespace Velnefen.Search
             Font font = combo.Font;
             int vertScrollBarWidth = (combo.Items.Count > combo.MaxDropDownItems) ? SystemInformation.VerticalScrollBarWidth : 0;
 
-            foreach (string s in ((ComboBox)sender).Items)
+            foreach (string s in combo.Items)
             {
                 SizeF newWidth = g.MeasureString(s, font);
                 int newWidthInt = (int)newWidth.Width + vertScrollBarWidth;

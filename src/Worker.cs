@@ -71,7 +71,7 @@ namespace Velnefen.Search
                         if (condValue > 0)
                         {
                             for (int i = 0; i < this._itemList.Count; i += condValue)
-                                this._temperoryWorkspace.Add(new HashSet<object>(((IEnumerable<object>)this._itemList).Skip(i).Take(condValue)));
+                                this._temperoryWorkspace.Add(new HashSet<object>(this._itemList.Skip(i).Take(condValue)));
                         }
                         else
                         {
@@ -82,7 +82,7 @@ namespace Velnefen.Search
                     case State.running:
                         foreach (var item in this._temperoryWorkspace)
                         {
-                            this._resultPool.AddRange(this._engine.Do(new Condition { Category = this._cmdList[0] as String, Keys = (item as HashSet<object>).ToList().Cast<String>().ToList() }));
+                            this._resultPool.AddRange(this._engine.Do(new Condition { Category = this._cmdList[0] as String, Keys = (item as HashSet<object>).Cast<String>().ToList() }));
                         }
                         // one pass a tick: wait for the timer's next go
                         _myThreadGo = false;

@@ -136,7 +136,7 @@ namespace Search{
 				if(e1.Product!=null)
 					_list.Add(e1.Product);
 				if(e1.Count!=0)
-					ProgressChanged((int)(100.0*((double)(_list.Count))/((double)(e1.Count))));
+					ProgressChanged((int)(100.0*_list.Count/e1.Count));
 				else
 					ProgressChanged((int)e1.Progress);
 				if((int)e1.Progress==100)
@@ -183,7 +183,7 @@ namespace Search{
 					SearchEventArgs se = (e1 as SearchEventArgs);
 					if (se.Product != null)
 					{
-						Record rec = (Record)se.Product;
+						Record rec = se.Product;
 						IDictionary<string, string> list;
 						rec.GetExtendedInfo(out list);
 						_csv.Add(list.Values.ToArray(), null, false);
@@ -211,8 +211,7 @@ namespace Search{
 							(url) =>
 							{
 								/* for parallel */
-								List<Record> reclist = null;
-								reclist = this._search.Do(new Condition() { Category = url });
+								List<Record> reclist = this._search.Do(new Condition() { Category = url });
 								Trace.WriteLine(String.Format("{0}[{1}]:{2}個 URL:[{3}]"
 									, pair["name"]
 									, category["name"]
@@ -244,7 +243,7 @@ namespace Search{
 		}
 		private void WorkerFetchAll_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
-			ProgressChanged((int)(e.ProgressPercentage));
+			ProgressChanged(e.ProgressPercentage);
 		}
 		private void WorkerFetchAll_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{

@@ -14,8 +14,6 @@ namespace Velnefen.Search
 
         public static string GetValue(string str, Nation nation = Nation.UnitedStates)
         {
-            CultureInfo myLocalCulture = CultureInfo.CurrentCulture;
-
             //regex for number
             Regex regex = new Regex(@"[0-9][0-9,\.]*");
 

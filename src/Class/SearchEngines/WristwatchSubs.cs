@@ -170,8 +170,7 @@ namespace Velnefen.Search.Wristwatch
 
                         foreach (System.Text.RegularExpressions.Match m in mc)
                         {
-                            string i = m.Value;
-                            _imageUri.Add(i.Replace("\\", "").Trim(new char[] { '"' }));
+                            _imageUri.Add(m.Value.Replace("\\", "").Trim(new char[] { '"' }));
                         }
                         break;
                     }

@@ -44,8 +44,7 @@ namespace Velnefen.Search.Zappos
         {
             get
             {
-                List<SiteCategory> result = _Category[0].ToList();
-                SiteCategory item = SiteCategory.Get(result.Cast<SiteCategory>(), brand);
+                SiteCategory item = SiteCategory.Get(_Category[0], brand);
                 if (item != null)
                 {
                     List<SiteCategory> cat = _GetCategory(item["url"]);
@@ -351,7 +350,7 @@ namespace Velnefen.Search.Zappos
             if (this.Status.Value == SearchStats.Busy) return false;
             this.Status.Value = SearchStats.Busy;
             temp.Clear();
-            Task task = Task.Factory.StartNew(delegate()
+            Task.Factory.StartNew(delegate()
             {
                 _GetProductListFromCategory(cond.Category, ref temp);
                 this.Status.Value = SearchStats.Idle;
@@ -402,8 +401,6 @@ namespace Velnefen.Search.Zappos
             {
                 Velnefen.Diagnostics.Debug.WriteLine(String.Format("debug[{0},{1}]", node.Name, node.Id != null ? node.Id : "") + e.ToString());
             }
-            if (!result)
-                return false;
             return result;
         }
     }

@@ -907,7 +907,7 @@ namespace EvlaRen.WinForm.Mail
                 Velnefen.Diagnostics.Debug.WriteLine(ex.Message);
             }
 
-            toolStripStatus.Text = ret == true ? Mail_has_been_sent_completely : Your_mail_setting_is_failed; ;
+            toolStripStatus.Text = ret == true ? Mail_has_been_sent_completely : Your_mail_setting_is_failed;
 
 
         }
